@@ -152,7 +152,7 @@ namespace Riptide.Demos.Steam.PlayerHosted
         private void PruneAliveMissing()
         {
             for (int i = _aliveNetIds.Count - 1; i >= 0; i--)
-                if (_aliveNetIds[i] == 0u) _aliveNetIds.RemoveAt(i);
+                if (!NetworkSpawnServer.Instance.IsSpawned(_aliveNetIds[i])) _aliveNetIds.RemoveAt(i);
         }
 
         private Vector3 GetRandomSpawnPosition()

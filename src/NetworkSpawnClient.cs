@@ -19,7 +19,7 @@ namespace Riptide.Demos.Steam.PlayerHosted
             Instance = this;
         }
 
-        [MessageHandler((ushort)ObjServerToClientId.Spawn)]
+        [MessageHandler((ushort)ObjServerToClientId.SpawnObject)]
         private static void OnSpawn(Message m)
         {
             uint netId = m.GetUInt();
@@ -45,7 +45,7 @@ namespace Riptide.Demos.Steam.PlayerHosted
             }
         }
 
-        [MessageHandler((ushort)ObjServerToClientId.Despawn)]
+        [MessageHandler((ushort)ObjServerToClientId.DespawnObject)]
         private static void OnDespawn(Message m)
         {
             uint netId = m.GetUInt();
