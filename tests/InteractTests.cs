@@ -70,8 +70,9 @@ public class InteractTests : GameTest
         Aim(-50f);
         Assert.Equal(chest, Interactor.Current);
 
-        // Two presses within the cooldown pay once; a player out of reach gets nothing.
-        Find("[SRV] NetObj 2 (id 2)").GetComponent<InteractableServerAddCoins>().despawnOnInteract = false;
+        // Two presses within the cooldown pay once; a player out of reach gets nothing; then the chest pays and goes.
+        var chestServer = Find("[SRV] NetObj 2 (id 2)").GetComponent<InteractableServerAddCoins>();
+        chestServer.despawnOnInteract = false;
         EngineHost.Press(KeyCode.E);
         Frame();
         PressInteract();
@@ -80,6 +81,10 @@ public class InteractTests : GameTest
         PressInteract();
         Assert.Equal(5, HostPlayer.GetComponent<ServerPlayerCoins>().Current);
         HostPlayer.transform.position = Vector3.zero;
+        chestServer.despawnOnInteract = true;
+        PressInteract();
+        Assert.Equal(10, HostPlayer.GetComponent<ServerPlayerCoins>().Current);
+        Assert.Null(Find("[CLI] NetObj 2 (id 2)"));
 
         // The gift hands over a block to place; a crate pickup without an inventory does nothing.
         Interactor.useSphereCast = false;

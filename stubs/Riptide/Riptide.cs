@@ -256,12 +256,13 @@ namespace Riptide
             int colon = hostAddress.LastIndexOf(':');
             try
             {
+                if (colon < 0) throw new FormatException("the address is not host:port.");
                 var socket = new Socket(SocketType.Stream, ProtocolType.Tcp);
                 socket.Connect(hostAddress[..colon], ushort.Parse(hostAddress[(colon + 1)..]));
                 _connection = new Connection(socket);
                 return true;
             }
-            catch (Exception e) when (e is SocketException || e is FormatException || e is ArgumentException)
+            catch (Exception e) when (e is SocketException || e is FormatException)
             {
                 Console.WriteLine($"[Riptide] Could not connect to '{hostAddress}': {e.Message}");
                 return false;
