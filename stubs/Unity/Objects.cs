@@ -169,7 +169,7 @@ namespace UnityEngine
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent { get => _parent; set => SetParent(value); }
+        public Transform parent => _parent;
 
         /// <summary>Reparents, keeping the world position and rotation.</summary>
         public void SetParent(Transform newParent)
