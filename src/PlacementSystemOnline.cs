@@ -44,6 +44,7 @@ namespace Riptide.Demos.Steam.PlayerHosted
         Placeable _placeableDef;
 
         bool _isValid;
+        bool _onSurface;
         float _targetYaw, _currentYaw;
         Vector3 _targetPos;
         Quaternion _targetRot;
@@ -194,7 +195,8 @@ namespace Riptide.Demos.Steam.PlayerHosted
             Vector3 screenCenter = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f);
             Ray ray = playerCamera.ScreenPointToRay(screenCenter);
 
-            if (!Physics.Raycast(ray, out RaycastHit hit, maxRayDistance, groundMask, QueryTriggerInteraction.Ignore))
+            _onSurface = Physics.Raycast(ray, out RaycastHit hit, maxRayDistance, groundMask, QueryTriggerInteraction.Ignore);
+            if (!_onSurface)
             {
                 Vector3 airPos = ray.origin + ray.direction * Mathf.Min(maxRayDistance, 2.5f);
                 _targetPos = airPos;
@@ -239,7 +241,8 @@ namespace Riptide.Demos.Steam.PlayerHosted
             Quaternion rot = _preview.transform.rotation;
 
             Collider[] overlaps = Physics.OverlapBox(center, halfExtents, rot, blockingMask, QueryTriggerInteraction.Ignore);
-            _isValid = true;
+            // A ghost with no surface under the ray hangs in the air and can't be placed.
+            _isValid = _onSurface;
 
             for (int i = 0; i < overlaps.Length; i++)
             {

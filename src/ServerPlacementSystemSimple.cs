@@ -36,11 +36,10 @@ namespace Riptide.Demos.Steam.PlayerHosted
                 if (!sys.TryGetRegistry(out var reg)) return;
                 if (!reg.TryGetServerPrefab(prefabId, out var serverPrefab) || serverPrefab == null) return;
 
-                if (sys.requirePlaceableOnServerPrefab)
+                var placeable = serverPrefab.GetComponent<Placeable>();
+                if (sys.requirePlaceableOnServerPrefab && (placeable == null || placeable.boundsCollider == null)) return;
+                if (placeable != null)
                 {
-                    var placeable = serverPrefab.GetComponent<Placeable>();
-                    if (placeable == null || placeable.boundsCollider == null) return;
-
                     placeable.GetOverlapBoxParams(pos, rot, out var center, out var half, out var boxRot);
                     var cols = Physics.OverlapBox(center, half, boxRot, sys.blockingMask, QueryTriggerInteraction.Ignore);
                     if (cols != null && cols.Length > 0) return; // blocked

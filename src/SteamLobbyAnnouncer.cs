@@ -33,6 +33,7 @@ namespace Riptide.Demos.Steam.PlayerHosted
             if (!Packsize.Test()) Debug.LogWarning("Steamworks.Net Packsize test failed.");
             if (!DllCheck.Test()) Debug.LogWarning("Steamworks.Net DllCheck test failed.");
 
+            _onLobbyCreated?.Dispose();
             _onLobbyCreated = Callback<LobbyCreated_t>.Create(OnLobbyCreated);
         }
 

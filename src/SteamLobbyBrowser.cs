@@ -56,7 +56,8 @@ namespace Riptide.Demos.Steam.PlayerHosted
 
             SteamAPICall_t call = SteamMatchmaking.RequestLobbyList();
             // Setting the CallResult again replaces any request still pending, so only the latest
-            // query's results arrive.
+            // query's results arrive. It is made here when OnEnable has not run yet.
+            _matchList ??= CallResult<LobbyMatchList_t>.Create(OnMatchList);
             _matchList.Set(call);
         }
 

@@ -57,6 +57,12 @@ public class LobbyAndPlayerTests : GameTest
         Frame();
         Assert.Equal(3, Rows().Length);
 
+        var closed = new GameObject("Closed Browser");
+        closed.SetActive(false);
+        var notYetEnabled = closed.AddComponent<SteamLobbyBrowser>();
+        notYetEnabled.RefreshNow();
+        Assert.Equal(2, notYetEnabled.LastResults.Count);
+
         Scene.Browser.maxResults = 1;
         Scene.LobbyList.refreshButton.onClick.Invoke();
         Frame();

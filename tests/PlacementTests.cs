@@ -83,10 +83,23 @@ public class PlacementTests : GameTest
         Assert.False(Placement.IsPlacing);
         Assert.Null(Find("Coin (Preview)"));
 
+        // Looking up at the sky, the ghost hangs in the air and can't be placed.
+        Placement.BeginPlacement(DemoScene.BlockId);
+        Find("Camera").transform.localRotation = Quaternion.Euler(-30f, 0f, 0f);
+        Run(0.5f);
+        Assert.Equal(Scene.InvalidMaterial, Find("Block (Preview)").GetComponent<Renderer>().sharedMaterials[0]);
+        EngineHost.Press(KeyCode.Mouse0);
+        Run(0.5f);
+        Assert.True(Placement.IsPlacing);
+
         NetworkSpawnServer.Instance.Spawn(DemoScene.BlockId, new Vector3(5f, 0f, 5f), Quaternion.identity);
         foreach (var at in new[] { new Vector3(0f, 0f, 20f), new Vector3(5.5f, 0f, 5f), new Vector3(5f, 0f, 7f) })
             Client.Send(Message.Create(MessageSendMode.Reliable, PlaceClientToServerId.TryPlace)
                 .AddUShort(DemoScene.BlockId).AddVector3(at).AddQuaternion(Quaternion.identity));
+        // The overlap check holds when the placeable is not required, too.
+        Scene.ServerPlacement.requirePlaceableOnServerPrefab = false;
+        Client.Send(Message.Create(MessageSendMode.Reliable, PlaceClientToServerId.TryPlace)
+            .AddUShort(DemoScene.BlockId).AddVector3(new Vector3(5.5f, 0f, 5f)).AddQuaternion(Quaternion.identity));
         Run(0.5f);
         Assert.Equal(new[] { new Vector3(5f, 0f, 5f), new Vector3(5f, 0f, 7f) },
             Named("[SRV] NetObj", "(id 10)").Select(o => o.transform.position));

@@ -68,6 +68,8 @@ namespace Steamworks
             return callback;
         }
 
+        public void Dispose() => _registered.RemoveAll(r => !r.TryGetTarget(out var callback) || callback == this);
+
         internal static void Dispatch(T value)
         {
             _registered.RemoveAll(r => !r.TryGetTarget(out _));
