@@ -92,14 +92,15 @@ public class PlacementTests : GameTest
         Run(0.5f);
         Assert.True(Placement.IsPlacing);
 
+        void TryPlace(Vector3 at) => Client.Send(Message.Create(MessageSendMode.Reliable, PlaceClientToServerId.TryPlace)
+            .AddUShort(DemoScene.BlockId).AddVector3(at).AddQuaternion(Quaternion.identity));
         NetworkSpawnServer.Instance.Spawn(DemoScene.BlockId, new Vector3(5f, 0f, 5f), Quaternion.identity);
         foreach (var at in new[] { new Vector3(0f, 0f, 20f), new Vector3(5.5f, 0f, 5f), new Vector3(5f, 0f, 7f) })
-            Client.Send(Message.Create(MessageSendMode.Reliable, PlaceClientToServerId.TryPlace)
-                .AddUShort(DemoScene.BlockId).AddVector3(at).AddQuaternion(Quaternion.identity));
+            TryPlace(at);
+        Run(0.5f);
         // The overlap check holds when the placeable is not required, too.
         Scene.ServerPlacement.requirePlaceableOnServerPrefab = false;
-        Client.Send(Message.Create(MessageSendMode.Reliable, PlaceClientToServerId.TryPlace)
-            .AddUShort(DemoScene.BlockId).AddVector3(new Vector3(5.5f, 0f, 5f)).AddQuaternion(Quaternion.identity));
+        TryPlace(new Vector3(5.5f, 0f, 5f));
         Run(0.5f);
         Assert.Equal(new[] { new Vector3(5f, 0f, 5f), new Vector3(5f, 0f, 7f) },
             Named("[SRV] NetObj", "(id 10)").Select(o => o.transform.position));
