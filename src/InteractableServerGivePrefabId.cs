@@ -21,7 +21,7 @@ namespace Riptide.Demos.Steam.PlayerHosted
             if (prefabIdToGive == 0) return;
 
             // Message to the interacting player only: begin placement with the provided prefabId
-            Message begin = Message.Create(MessageSendMode.Reliable, (ushort)PlaceServerToClientId.BeginPlacement);
+            Message begin = Message.Create(MessageSendMode.Reliable, PlaceServerToClientId.BeginPlacement);
             begin.AddUShort(prefabIdToGive);
             // The message is sent before any despawn, so the player still gets it when the object
             // is removed.

@@ -35,7 +35,7 @@ namespace Riptide.Demos.Steam.PlayerHosted
 
             if (autoStartPlacementClientSide)
             {
-                var m = Message.Create(MessageSendMode.Reliable, (ushort)PlaceServerToClientId.BeginPlacement);
+                var m = Message.Create(MessageSendMode.Reliable, PlaceServerToClientId.BeginPlacement);
                 m.AddUShort(prefabIdToGrant);
                 NetworkManager.Singleton.Server.Send(m, player.Id);
             }

@@ -198,8 +198,7 @@ namespace Riptide.Demos.Steam.PlayerHosted
             _onSurface = Physics.Raycast(ray, out RaycastHit hit, maxRayDistance, groundMask, QueryTriggerInteraction.Ignore);
             if (!_onSurface)
             {
-                Vector3 airPos = ray.origin + ray.direction * Mathf.Min(maxRayDistance, 2.5f);
-                _targetPos = airPos;
+                _targetPos = ray.origin + ray.direction * Mathf.Min(maxRayDistance, 2.5f);
                 _targetRot = Quaternion.Euler(0f, _targetYaw, 0f);
             }
             else

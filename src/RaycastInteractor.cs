@@ -116,7 +116,7 @@ namespace Riptide.Demos.Steam.PlayerHosted
 
                 // A NetId of 0 means nothing networked is in focus. Such a target is never sent to
                 // the server.
-                CurrentNetId = (uint)(link ? link.NetId : 0);
+                CurrentNetId = link ? link.NetId : 0;
                 CurrentPrefabId = link ? link.PrefabId : (ushort)0;
             }
             else
