@@ -28,10 +28,10 @@ namespace Riptide.Demos.Steam.PlayerHosted
             Debug.Log("[ServerTriggerRelay] OnTriggerEnter: " + other.name);
             // --- Server-only translator for headless builds ---
         if (!IsServerRunning()) return;
-        Debug.Log("[Pass A] OnTriggerEnter: " + other.name);
+        Debug.Log("[ServerTriggerRelay] OnTriggerEnter on the server: " + other.name);
 
             if (!PassesTag(other)) return;
-        Debug.Log("[Pass B] OnTriggerEnter: " + other.name);
+        Debug.Log("[ServerTriggerRelay] OnTriggerEnter passed the tag filter: " + other.name);
 
             for (int i = 0; i < _actions.Length; i++)
             {
